@@ -372,7 +372,7 @@ namespace GalroTec
 
 
 
-                        responseCode = msg.ResponseCode.ToString();
+                        responseCode = msg.ResponseCode.ToString().PadLeft(2, '0');
 
 
 
@@ -424,7 +424,7 @@ namespace GalroTec
 
                         var msg = JsonConvert.DeserializeObject<GARBERO_Response>(recP);
 
-                        responseCode = msg.ResponseCode.ToString();
+                        responseCode = msg.ResponseCode.ToString().PadLeft(2, '0');
 
 
 
