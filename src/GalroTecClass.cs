@@ -705,6 +705,7 @@ namespace GalroTec
                             responseData = string.Empty;
                             dataLen = stream23.Read(SendByts, 0, SendByts.Length);
                         }
+                        return TusSaleResult();
                 }
                 else
                 {
@@ -998,9 +999,9 @@ namespace GalroTec
             byte[] SendByts = Encoding.ASCII.GetBytes(X88);
             SaveLog("TcpSend88" + X88);
 
-            // Uses the shared client field, and a TcpClient cannot reconnect once closed, so each
-            // instance can run this only once.
-            client.Connect(posIpAddress, posPort);
+            // A TcpClient cannot reconnect once closed, so each sale connects a new one and keeps it
+            // for verifyTransaction2Step or reverseTransaction2Step.
+            client = new TcpClient(posIpAddress, posPort);
             stream = client.GetStream();
             stream.Write(SendByts, 0, SendByts.Length);
 
@@ -1057,6 +1058,13 @@ namespace GalroTec
                 responseData = System.Text.Encoding.ASCII.GetString(SendByts, 0, dataLen);
                 ResJson = tcpConvertToJson(responseData);
             }
+            return TusSaleResult();
+        }
+
+        // Ends a TUS sale on its 90 reply: "OK" when approved with an RRN, "NOK" with the text of
+        // another code, else "ERROR".
+        private ResponseJson TusSaleResult()
+        {
             SaveLog("DoTcpTransaction responseResJson.RRN= " + ResJson.RRN + " ResJson.ResponseCode= " + ResJson.ResponseCode);
             if (ResJson.RRN != "" && ResJson.ResponseCode == "00")
             {
