@@ -202,6 +202,7 @@ namespace GalroTec
                 serialPort.WriteTimeout = 5000;
                 serialPort.Handshake = Handshake.None;
                 serialPort.ErrorReceived += new EventHandler<SerialErrorReceivedEventArgs>(ErrorRecived);
+                serialPort.DataReceived += new EventHandler<SerialDataReceivedEventArgs>(DataRecived);
                 serialPort.Open();
                 ret = ("OK");
             }
@@ -1132,8 +1133,8 @@ namespace GalroTec
                 {
                     byte[] Result1 = sendAmount(amount, OrderNo);
                     this.serialPort.Write(Result1, 0, Result1.Length);
-                    // Blocks the whole 62 seconds, since nothing signals this event; ResJson is
-                    // read afterwards, so any reply must have been stored by then.
+                    // Waits up to 62 seconds for DataRecived to store the terminal's reply in
+                    // ResJson and signal this event.
                     waitHandle.WaitOne(62000);
                 }
                 catch (Exception ex)
@@ -1241,6 +1242,25 @@ namespace GalroTec
         {
             // Logs the default SerialError value, not the error from the event arguments.
             SaveLog("SerialPort recived Error = " + default(SerialError).ToString());
+        }
+
+        private void DataRecived(object sender, SerialDataReceivedEventArgs e)
+        {
+            // Only the serial ECR sale reads here; it gathers the reply as hex until the closing
+            // "@@@" ("404040") and decodes it as DoTcpEcrTransaction does.
+            if (state != State.EcrStart)
+                return;
+            byte[] buffer = new byte[serialPort.BytesToRead];
+            int len = serialPort.Read(buffer, 0, buffer.Length);
+            strRecieve += ByteArrayToString(buffer.Take(len).ToArray());
+            int start = strRecieve.IndexOf("404040");
+            if (start < 0 || strRecieve.IndexOf("404040", start + 6) < 0)
+                return;
+            string data = strRecieve.Substring(start + 6);
+            string receiveString = data.Substring(0, data.IndexOf("404040")).ToUpper();
+            ResJson = TlvToJson(StrCovertToTLV(receiveString));
+            strRecieve = "";
+            waitHandle.Set();
         }
 
         private void SendMessage88()

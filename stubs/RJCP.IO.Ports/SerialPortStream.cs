@@ -18,6 +18,10 @@ namespace RJCP.IO.Ports
     {
     }
 
+    public class SerialDataReceivedEventArgs : EventArgs
+    {
+    }
+
     public class SerialPortStream
     {
         private readonly System.IO.Ports.SerialPort port = new System.IO.Ports.SerialPort();
@@ -25,9 +29,13 @@ namespace RJCP.IO.Ports
         public SerialPortStream()
         {
             port.ErrorReceived += (sender, e) => ErrorReceived?.Invoke(this, new SerialErrorReceivedEventArgs());
+            port.DataReceived += (sender, e) => DataReceived?.Invoke(this, new SerialDataReceivedEventArgs());
         }
 
         public event EventHandler<SerialErrorReceivedEventArgs> ErrorReceived;
+
+        /// <summary>Raised on another thread when bytes have arrived to be read.</summary>
+        public event EventHandler<SerialDataReceivedEventArgs> DataReceived;
 
         public string PortName { get => port.PortName; set => port.PortName = value; }
         public int BaudRate { get => port.BaudRate; set => port.BaudRate = value; }
@@ -43,6 +51,8 @@ namespace RJCP.IO.Ports
         public int WriteTimeout { get => port.WriteTimeout; set => port.WriteTimeout = value; }
 
         public bool IsOpen => port.IsOpen;
+
+        public int BytesToRead => port.BytesToRead;
 
         public void Open() => port.Open();
 
