@@ -1198,15 +1198,8 @@ namespace GalroTec
 
                 responseData = System.Text.Encoding.ASCII.GetString(re_sendMessage, 0, dataLen);
                 string rec = ByteArrayToString(re_sendMessage);
-                // The hex text uses lowercase digits, and "404040" is "@@@" in hex, the marker
-                // that TlvToString puts at both ends; if the marker is missing, IndexOf returns -1
-                // and Substring throws, which lands in the catch below.
-                string data = rec.Substring(rec.IndexOf("404040") + 6);
-                // Uppercased because the tag table in CheckTag and the switch in TlvToJson hold
-                // uppercase hex such as "0DCF".
-                string receiveString = data.Substring(0, data.IndexOf("404040")).ToUpper();
-                TlvField[] decodeResponse = StrCovertToTLV(receiveString);
-                ResJson = TlvToJson(decodeResponse);
+                // A reply without its markers throws, which lands in the catch below.
+                ResJson = EcrReplyToJson(rec);
             }
             catch (Exception e)
             {
@@ -1256,11 +1249,22 @@ namespace GalroTec
             int start = strRecieve.IndexOf("404040");
             if (start < 0 || strRecieve.IndexOf("404040", start + 6) < 0)
                 return;
-            string data = strRecieve.Substring(start + 6);
-            string receiveString = data.Substring(0, data.IndexOf("404040")).ToUpper();
-            ResJson = TlvToJson(StrCovertToTLV(receiveString));
+            ResJson = EcrReplyToJson(strRecieve);
             strRecieve = "";
             waitHandle.Set();
+        }
+
+        private ResponseJson EcrReplyToJson(string rec)
+        {
+            // The hex text uses lowercase digits, and "404040" is "@@@" in hex, the marker
+            // that TlvToString puts at both ends; if the marker is missing, IndexOf returns -1
+            // and Substring throws.
+            string data = rec.Substring(rec.IndexOf("404040") + 6);
+            // Uppercased because the tag table in CheckTag and the switch in TlvToJson hold
+            // uppercase hex such as "0DCF".
+            string receiveString = data.Substring(0, data.IndexOf("404040")).ToUpper();
+            TlvField[] decodeResponse = StrCovertToTLV(receiveString);
+            return TlvToJson(decodeResponse);
         }
 
         private void SendMessage88()
