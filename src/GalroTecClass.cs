@@ -1449,9 +1449,8 @@ namespace GalroTec
                 while (ans.Length > 0)
                 {
                     string tmp = ans.Substring(0, 4);
-                    // A chunk that is not a known tag leaves the input unconsumed, so this loop
-                    // never ends when unknown data follows; input that runs out mid-record throws
-                    // and keeps the records read so far.
+                    // A record with a tag that is not known is skipped by its length; input that
+                    // runs out mid-record throws and keeps the records read so far.
                     if (CheckTag(tmp))
                     {
                         tLVs[len].tag = tmp;
@@ -1471,6 +1470,10 @@ namespace GalroTec
                             ans = ans.Substring(tLVs[len].len * 2);
                             len++;
                         }
+                    }
+                    else
+                    {
+                        ans = ans.Substring(6 + int.Parse(ans.Substring(4, 2), System.Globalization.NumberStyles.HexNumber) * 2);
                     }
                 }
             }

@@ -1,5 +1,9 @@
+using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using GalroTec;
 using Xunit;
 
@@ -29,6 +33,31 @@ public class EcrSaleTests
         Assert.Equal("NOK", result.Result);
         Assert.Equal("51", result.ResponseCode);
         Assert.Equal("موجودي ناکافي", result.ErrorDescription);
+    }
+
+    [Fact]
+    public void TcpSaleSkipsARecordWithATagItDoesNotKnow()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Task.Run(() =>
+        {
+            using (var client = listener.AcceptTcpClient())
+            {
+                var stream = client.GetStream();
+                stream.Read(new byte[1024], 0, 1024);
+                // "@@@", RRN 01CF "123", a tag 20CF the library does not know, code 07CF "00", "@@@"
+                var reply = Convert.FromHexString("404040" + "01CF03313233" + "20CF027879" + "07CF023030" + "404040");
+                stream.Write(reply, 0, reply.Length);
+            }
+        });
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var sale = Task.Run(() => new GalroTecClass().DoTcpEcrTransaction("127.0.0.1", port, "27000", "4711"));
+
+        Assert.True(sale.Wait(10000));
+        Assert.Equal("OK", sale.Result.Result);
+        Assert.Equal("123", sale.Result.RRN);
+        listener.Stop();
     }
 
     [Fact]
