@@ -617,12 +617,13 @@ namespace GalroTec
 
         public ResponseJson DoTcpTransaction(string posIpAddress, int posPort, string price, string purchaseId = null, string orderId = "", POSAPPTYPE posAppType = POSAPPTYPE.TUS)
         {
+            TcpClient Client = null;
             try
             {
                 stateFlag = 1;
                 amount = price;
                 ResJson = new ResponseJson();
-                TcpClient Client = new TcpClient(posIpAddress.ToString(), posPort);
+                Client = new TcpClient(posIpAddress.ToString(), posPort);
                 state = State.start;
                 amount = price;
 
@@ -978,6 +979,10 @@ namespace GalroTec
                 tempResJson.Result = "ERROR";
                 tempResJson.ErrorDescription = string.Format("EX >>>> {0} --\n {1}", "*** اطلاعاتی از پوز دریافت نشد!***", ex4.Message);
             }
+            finally
+            {
+                Client?.Close();
+            }
             // Failure results never carry an RRN or response code, so a caller cannot take a
             // failed sale as approved.
             if (tempResJson.Result == "ERROR" || tempResJson.Result == "NOK")
@@ -1207,8 +1212,9 @@ namespace GalroTec
                 SaveLog("DoTcpEcrTransaction = " + e.Message);
             }
 
-            // Closes the serial port, not the TCP client opened above.
+            // Closes the serial port and the TCP client opened above.
             ClosePort();
+            Client.Close();
 
             SaveLog("DoTcpEcrTransaction responseResJson.RRN= " + ResJson.RRN + " ResJson.ResponseCode= " + ResJson.ResponseCode);
             if (ResJson.RRN != "" && ResJson.ResponseCode == "00")
@@ -1233,8 +1239,7 @@ namespace GalroTec
 
         private void ErrorRecived(object sender, SerialErrorReceivedEventArgs e)
         {
-            // Logs the default SerialError value, not the error from the event arguments.
-            SaveLog("SerialPort recived Error = " + default(SerialError).ToString());
+            SaveLog("SerialPort recived Error = " + e.EventType.ToString());
         }
 
         private void DataRecived(object sender, SerialDataReceivedEventArgs e)

@@ -12,10 +12,13 @@ namespace RJCP.IO.Ports
 
     public enum Handshake { None = 0 }
 
-    public enum SerialError { NoError = 0 }
+    public enum SerialError { RXOver = 1, Overrun = 2, RXParity = 4, Frame = 8, TXFull = 256 }
 
     public class SerialErrorReceivedEventArgs : EventArgs
     {
+        public SerialErrorReceivedEventArgs(SerialError eventType) => EventType = eventType;
+
+        public SerialError EventType { get; }
     }
 
     public class SerialDataReceivedEventArgs : EventArgs
@@ -28,7 +31,7 @@ namespace RJCP.IO.Ports
 
         public SerialPortStream()
         {
-            port.ErrorReceived += (sender, e) => ErrorReceived?.Invoke(this, new SerialErrorReceivedEventArgs());
+            port.ErrorReceived += (sender, e) => ErrorReceived?.Invoke(this, new SerialErrorReceivedEventArgs((SerialError)e.EventType));
             port.DataReceived += (sender, e) => DataReceived?.Invoke(this, new SerialDataReceivedEventArgs());
         }
 
