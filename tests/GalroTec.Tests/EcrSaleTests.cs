@@ -36,16 +36,16 @@ public class EcrSaleTests
     }
 
     [Fact]
-    public void TcpSaleSkipsARecordWithATagItDoesNotKnow()
+    public async Task TcpSaleSkipsARecordWithATagItDoesNotKnow()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        Task.Run(() =>
+        var terminalSide = Task.Run(() =>
         {
             using (var client = listener.AcceptTcpClient())
             {
                 var stream = client.GetStream();
-                stream.Read(new byte[1024], 0, 1024);
+                Assert.True(stream.Read(new byte[1024], 0, 1024) > 0);
                 // "@@@", RRN 01CF "123", a tag 20CF the library does not know, code 07CF "00", "@@@"
                 var reply = Convert.FromHexString("404040" + "01CF03313233" + "20CF027879" + "07CF023030" + "404040");
                 stream.Write(reply, 0, reply.Length);
@@ -54,9 +54,10 @@ public class EcrSaleTests
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         var sale = Task.Run(() => new GalroTecClass().DoTcpEcrTransaction("127.0.0.1", port, "27000", "4711"));
 
-        Assert.True(sale.Wait(10000));
-        Assert.Equal("OK", sale.Result.Result);
-        Assert.Equal("123", sale.Result.RRN);
+        Assert.Same(sale, await Task.WhenAny(sale, Task.Delay(10000)));
+        Assert.Equal("OK", (await sale).Result);
+        Assert.Equal("123", (await sale).RRN);
+        await terminalSide;
         listener.Stop();
     }
 
