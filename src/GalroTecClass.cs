@@ -63,9 +63,9 @@ namespace GalroTec
         private GARBERO_Request CreateRequestMessage(string amount, string purchaseId, string orderNumber = "")
         {
 
-            var PrepareData = DateTime.Now;
+            var now = DateTime.Now;
             // When no order number is given, the clock ticks serve as a unique order id.
-            var timeCode = PrepareData.Ticks.ToString();
+            var timeCode = now.Ticks.ToString();
             return new GARBERO_Request()
             {
                 MessageId = 201,
@@ -73,8 +73,8 @@ namespace GalroTec
                 ServiceType = 1,
                 PurchaseId = purchaseId,
                 OrderId = string.IsNullOrEmpty(orderNumber) ? timeCode : orderNumber,
-                Date = string.Format("{0}{1}{2}", PrepareData.Year.ToString(), PrepareData.Month.ToString().PadLeft(2, '0'), PrepareData.Day.ToString().PadLeft(2, '0')),
-                Time = string.Format("{0}{1}{2}", PrepareData.Hour.ToString().PadLeft(2, '0'), PrepareData.Minute.ToString().PadLeft(2, '0'), PrepareData.Second.ToString().PadLeft(2, '0')),
+                Date = string.Format("{0}{1}{2}", now.Year.ToString(), now.Month.ToString().PadLeft(2, '0'), now.Day.ToString().PadLeft(2, '0')),
+                Time = string.Format("{0}{1}{2}", now.Hour.ToString().PadLeft(2, '0'), now.Minute.ToString().PadLeft(2, '0'), now.Second.ToString().PadLeft(2, '0')),
                 Amount = amount
             };
 
@@ -87,30 +87,29 @@ namespace GalroTec
 
             // Null properties are left out of the JSON, so a request with only MessageId set
             // serializes to just that field plus any non-nullable defaults of the request type.
-            string x = JsonConvert.SerializeObject(garbeRo_Request, new JsonSerializerSettings
+            string json = JsonConvert.SerializeObject(garbeRo_Request, new JsonSerializerSettings
             {
                 NullValueHandling = NullValueHandling.Ignore
             });
 
-            var str1 = Encoding.ASCII.GetBytes(x);
+            var body = Encoding.ASCII.GetBytes(json);
 
 
             byte lrc = 0;
             // Frame layout is STX (0x02), the ASCII JSON, ETX (0x03), then one LRC byte, so a
             // 10-byte JSON body gives a 13-byte frame.
-            var buf = new byte[str1.Length + 3];
+            var buf = new byte[body.Length + 3];
             buf[0] = 2;
-            for (int i = 0; i < str1.Length; i++)
+            for (int i = 0; i < body.Length; i++)
             {
-                buf[i + 1] = str1[i];
-                // XOR of a value below 256 prints as at most three digits, so padding and parsing
-                // it back gives the same byte; the running value is the XOR of every JSON byte and
-                // never covers the STX or ETX framing bytes.
-                lrc = byte.Parse((lrc ^ str1[i]).ToString().PadLeft(4, '0'));
+                buf[i + 1] = body[i];
+                // The LRC is the XOR of every JSON byte; it never covers the STX or ETX framing
+                // bytes.
+                lrc ^= body[i];
             }
 
-            buf[str1.Length + 1] = 3;
-            buf[str1.Length + 2] = lrc;
+            buf[body.Length + 1] = 3;
+            buf[body.Length + 2] = lrc;
 
             return buf;
         }
