@@ -267,14 +267,11 @@ namespace GalroTec
 
                 state = State.start;
 
-                // A separate instance builds the frames so that this instance's state is not
-                // touched.
-                GalroTecClass requestBuilder = new GalroTecClass();
                 GARBERO_Request request = new GARBERO_Request()
                 {
                     MessageId = 101
                 };
-                byte[] message = requestBuilder.CreateByteRequestMessage(request);
+                byte[] message = CreateByteRequestMessage(request);
                 byte[] strR = new byte[1024];
                 string recP = string.Empty;
                 int answerLen = 0;
@@ -337,7 +334,7 @@ namespace GalroTec
                 int timeout = mimi.TimeOut;
 
                 request = CreateRequestMessage(amount, purchaseId, OrderId);   //create mesaage 201
-                message = requestBuilder.CreateByteRequestMessage(request);
+                message = CreateByteRequestMessage(request);
 
                 strR = new byte[1024];
                 recP = string.Empty;
@@ -710,13 +707,12 @@ namespace GalroTec
                 }
                 else
                 {
-                    GalroTecClass requestBuilder = new GalroTecClass();
                     GARBERO_Request request = new GARBERO_Request()
                     {
                         MessageId = 101
                     };
 
-                    byte[] SendByts = requestBuilder.CreateByteRequestMessage(request);
+                    byte[] SendByts = CreateByteRequestMessage(request);
 
                     Client.ReceiveTimeout = 15000;
                     var stream = Client.GetStream();
@@ -753,7 +749,7 @@ namespace GalroTec
                     stream = Client.GetStream();
 
                     request = CreateRequestMessage(amount, purchaseId, orderId);   //create mesaage 201
-                    SendByts = requestBuilder.CreateByteRequestMessage(request);
+                    SendByts = CreateByteRequestMessage(request);
                     re_sendMessage = new byte[1024];
                     responseData = string.Empty;
                     dataLen = 0;
