@@ -272,8 +272,8 @@ namespace GalroTec
                     MessageId = 101
                 };
                 byte[] message = CreateByteRequestMessage(request);
-                byte[] strR = new byte[1024];
-                string recP = string.Empty;
+                byte[] received = new byte[1024];
+                string receivedJson = string.Empty;
                 int answerLen = 0;
                 byte i = 0;
 
@@ -293,26 +293,26 @@ namespace GalroTec
                     // that gives the terminal time to answer before the blocking read.
                     waitHandle.WaitOne(1000);
                     SaveLog("Read Message 111");
-                    answerLen = serialPort.Read(strR, 0, strR.Length); // recieve 111
+                    answerLen = serialPort.Read(received, 0, received.Length); // recieve 111
 
-                    SaveLog("Read Message 111: " + BitConverter.ToString(strR));
+                    SaveLog("Read Message 111: " + BitConverter.ToString(received));
 
                     // Gives up to three read attempts; a NAK (0x15) or an empty first byte counts
                     // as no answer.
-                    if (strR[0] != 0x15 && strR[0] != 0) //stop on a valid answer
+                    if (received[0] != 0x15 && received[0] != 0) //stop on a valid answer
                         break;
                     i++;
 
                 }
 
-                if (strR[0] == 0x15) //check if Data format error
+                if (received[0] == 0x15) //check if Data format error
                 {
                     res.Result = "NOK";
                     res.ErrorDescription = "خطا در ساختار اطلاعات!";
                     return res;
                 }
 
-                if (strR[0] == 0) //check if Final message
+                if (received[0] == 0) //check if Final message
                 {
                     res.Result = "NOK";
                     res.ErrorDescription = "خطا در ارتباط با ترمینال!";
@@ -323,21 +323,21 @@ namespace GalroTec
 
                 SaveLog("Encoding Message 111");
 
-                string var = Encoding.ASCII.GetString(strR, 0, answerLen);
+                string answerText = Encoding.ASCII.GetString(received, 0, answerLen);
 
-                recP = RemoveUnexpectedCharacters(var);
+                receivedJson = RemoveUnexpectedCharacters(answerText);
 
                 // The 111 answer is parsed only for its timeout value; that value is not used
                 // later in this method.
-                var mimi = JsonConvert.DeserializeObject<GARBERO_Response>(recP);
+                var answer111 = JsonConvert.DeserializeObject<GARBERO_Response>(receivedJson);
 
-                int timeout = mimi.TimeOut;
+                int timeout = answer111.TimeOut;
 
                 request = CreateRequestMessage(amount, purchaseId, OrderId);   //create mesaage 201
                 message = CreateByteRequestMessage(request);
 
-                strR = new byte[1024];
-                recP = string.Empty;
+                received = new byte[1024];
+                receivedJson = string.Empty;
                 i = 0;
                 answerLen = 0;
 
@@ -354,18 +354,18 @@ namespace GalroTec
                 while (i < 3)
                 {
                     waitHandle.WaitOne(2000);
-                    answerLen = serialPort.Read(strR, 0, strR.Length); // recieve 211
-                    SaveLog("Sent Message 211: " + BitConverter.ToString(strR));
+                    answerLen = serialPort.Read(received, 0, received.Length); // recieve 211
+                    SaveLog("Sent Message 211: " + BitConverter.ToString(received));
 
                     // Check if response is Cancelled, Pos to Pc
-                    if (CheckIfCancelled(strR))
+                    if (CheckIfCancelled(received))
                     {
 
-                        var bin = Encoding.ASCII.GetString(strR, 0, answerLen);
+                        var cancelText = Encoding.ASCII.GetString(received, 0, answerLen);
 
-                        recP = RemoveUnexpectedCharacters(bin);
+                        receivedJson = RemoveUnexpectedCharacters(cancelText);
 
-                         var msg = JsonConvert.DeserializeObject<GARBERO_Response>(recP);
+                         var msg = JsonConvert.DeserializeObject<GARBERO_Response>(receivedJson);
 
 
 
@@ -379,7 +379,7 @@ namespace GalroTec
 
                         return res;
                     }
-                    else if (strR[0] == 0x06)
+                    else if (received[0] == 0x06)
                     {
                         break;  // Go to Step 2
                     }
@@ -387,21 +387,21 @@ namespace GalroTec
                     i++;
                 }
 
-                if (strR[0] == 0x15) //check if Data format error
+                if (received[0] == 0x15) //check if Data format error
                 {
                     res.Result = "NOK";
                     res.ErrorDescription = "خطا در ساختار اطلاعات!";
                     return res;
                 }
 
-                if (strR[0] == 0) //check if Final message
+                if (received[0] == 0) //check if Final message
                 {
                     res.Result = "NOK";
                     res.ErrorDescription = "اطلاعاتی از پوز دریافت نشد!";
                     return res;
                 }
 
-                string ss = "";
+                string resultText = "";
 
                 try
                 {
@@ -409,17 +409,17 @@ namespace GalroTec
 
                     waitHandle.WaitOne(2000);
 
-                    answerLen = serialPort.Read(strR, 0, strR.Length); // recieve 211
-                    var bir = Encoding.ASCII.GetString(strR, 0, answerLen);
+                    answerLen = serialPort.Read(received, 0, received.Length); // recieve 211
+                    var replyText = Encoding.ASCII.GetString(received, 0, answerLen);
 
-                    recP = RemoveUnexpectedCharacters(bir);
+                    receivedJson = RemoveUnexpectedCharacters(replyText);
 
                     Console.WriteLine("data pos to pc");
 
-                    if (CheckIfCancelled(strR))
+                    if (CheckIfCancelled(received))
                     {
 
-                        var msg = JsonConvert.DeserializeObject<GARBERO_Response>(recP);
+                        var msg = JsonConvert.DeserializeObject<GARBERO_Response>(receivedJson);
 
                         responseCode = msg.ResponseCode.ToString().PadLeft(2, '0');
 
@@ -433,20 +433,20 @@ namespace GalroTec
                         return res;
                     }
 
-                    if (string.IsNullOrEmpty(recP))
+                    if (string.IsNullOrEmpty(receivedJson))
                     {
                         res.Result = "NOK";
                         res.ErrorDescription = "اطلاعاتی از پوز دریافت نشد!";
                         return res;
                     }
 
-                    if (strR[0] == 0x06)
+                    if (received[0] == 0x06)
                     {
                         // Echoes the ACK so the terminal goes on to send its result frame.
-                        serialPort.Write(strR, 0, 1);
+                        serialPort.Write(received, 0, 1);
                     }
 
-                    if (strR[0] == 0x15) //check if Data format error
+                    if (received[0] == 0x15) //check if Data format error
                     {
                         res.Result = "NOK";
                         res.ErrorDescription = "خطا در ساختار اطلاعات!";
@@ -459,18 +459,18 @@ namespace GalroTec
                         return res;
                     }
                     waitHandle.WaitOne(2000);
-                    answerLen = serialPort.Read(strR, 0, strR.Length); // recieve 211
+                    answerLen = serialPort.Read(received, 0, received.Length); // recieve 211
                     // The result frame is decoded as UTF-8, so text that is not ASCII survives.
-                    ss = System.Text.Encoding.UTF8.GetString(strR, 0, answerLen);
-                    recP = RemoveUnexpectedCharacters(ss);
-                    if (string.IsNullOrEmpty(recP))
+                    resultText = System.Text.Encoding.UTF8.GetString(received, 0, answerLen);
+                    receivedJson = RemoveUnexpectedCharacters(resultText);
+                    if (string.IsNullOrEmpty(receivedJson))
                     {
                         res.Result = "NOK";
                         res.ErrorDescription = "اطلاعاتی از پوز دریافت نشد!";
                         return res;
                     }
 
-                    res = GetResponseObject(recP);
+                    res = GetResponseObject(receivedJson);
 
                     // Only an approved reply with an RRN gets an ACK; a declined reply gets none
                     // before returning.
@@ -478,8 +478,8 @@ namespace GalroTec
                     {
 
 
-                        byte[] m1 = { 0x06 };
-                        serialPort.Write(m1, 0, 1);
+                        byte[] ack = { 0x06 };
+                        serialPort.Write(ack, 0, 1);
                     }
                     if (!string.IsNullOrEmpty(res.ResponseCode) && res.ResponseCode != "00")
                     {
@@ -490,7 +490,7 @@ namespace GalroTec
 
                     }
 
-                    if (strR[0] == 0x15) //check if Data format error
+                    if (received[0] == 0x15) //check if Data format error
                     {
                         res.Result = "NOK";
                         res.ErrorDescription = "خطا در ساختار اطلاعات!";
@@ -503,11 +503,11 @@ namespace GalroTec
                         return res;
                     }
                     waitHandle.WaitOne(2000);
-                    answerLen = serialPort.Read(strR, 0, strR.Length); // recieve 211
+                    answerLen = serialPort.Read(received, 0, received.Length); // recieve 211
 
                     // The terminal's closing ACK marks the end of the exchange; only then does the
                     // port close and the final result get set.
-                    if (strR[0] == 0x06)
+                    if (received[0] == 0x06)
                     {
                         ClosePort();
 
