@@ -625,16 +625,16 @@ namespace GalroTec
 
                 if (posAppType == POSAPPTYPE.TUS)
                 {
-                    string X88 = SendTcpMessage88();
-                    byte[] SendByts = Encoding.ASCII.GetBytes(X88);
-                    SaveLog("TcpSend88" + X88);
+                    string message88 = SendTcpMessage88();
+                    byte[] SendByts = Encoding.ASCII.GetBytes(message88);
+                    SaveLog("TcpSend88" + message88);
 
-                    var stream22 = Client.GetStream();
-                    stream22.Write(SendByts, 0, SendByts.Length);
+                    var stream = Client.GetStream();
+                    stream.Write(SendByts, 0, SendByts.Length);
 
                     SendByts = new byte[1024];
                     string responseData = string.Empty;
-                    int dataLen = stream22.Read(SendByts, 0, SendByts.Length);
+                    int dataLen = stream.Read(SendByts, 0, SendByts.Length);
                     responseData = System.Text.Encoding.ASCII.GetString(SendByts, 0, dataLen);
                     // state was set to send_88 by SendTcpMessage88, so this checks for an ACK of
                     // message 88 before sending 89.
@@ -643,28 +643,24 @@ namespace GalroTec
                         stateFlag = 13;
                         state = State.send_89;
 
-                        string X89 = tcpSendMessage89(amount);
-                        SendByts = Encoding.ASCII.GetBytes(X89);
+                        string message89 = tcpSendMessage89(amount);
+                        SendByts = Encoding.ASCII.GetBytes(message89);
 
-                        var stream23 = Client.GetStream();
-                        stream23.Write(SendByts, 0, SendByts.Length);
+                        stream.Write(SendByts, 0, SendByts.Length);
 
                         SendByts = new byte[1024];
                         responseData = string.Empty;
-                        dataLen = stream23.Read(SendByts, 0, SendByts.Length);
+                        dataLen = stream.Read(SendByts, 0, SendByts.Length);
                     }
 
                         if (SendByts[0] == 0x15)
                         {
-                            SendByts = new byte[10];
-                            string Str6 = "{6}";
-                            SendByts = System.Text.Encoding.ASCII.GetBytes(Str6);
-                            var stream23 = Client.GetStream();
-                            stream23.Write(SendByts, 0, SendByts.Length);
+                            SendByts = System.Text.Encoding.ASCII.GetBytes("{6}");
+                            stream.Write(SendByts, 0, SendByts.Length);
 
                             SendByts = new byte[1024];
                             responseData = string.Empty;
-                            dataLen = stream23.Read(SendByts, 0, SendByts.Length);
+                            dataLen = stream.Read(SendByts, 0, SendByts.Length);
                         }
 
                         // Each ACK from the terminal is echoed back until a non-ACK byte arrives;
@@ -674,12 +670,11 @@ namespace GalroTec
                             SendByts = new byte[1];
                             SendByts[0] = 0x06;
 
-                            var stream23 = Client.GetStream();
-                            stream23.Write(SendByts, 0, SendByts.Length);
+                            stream.Write(SendByts, 0, SendByts.Length);
 
                             SendByts = new byte[1024];
                             responseData = string.Empty;
-                            dataLen = stream23.Read(SendByts, 0, SendByts.Length);
+                            dataLen = stream.Read(SendByts, 0, SendByts.Length);
                         }
 
                         // 0x7B is "{", the start of the JSON result.
@@ -693,15 +688,12 @@ namespace GalroTec
                         // also passes this test.
                         if (ResJson.ResponseCode != "")
                         {
-                            SendByts = new byte[10];
-                            string Str6 = "{6}";
-                            SendByts = System.Text.Encoding.ASCII.GetBytes(Str6);
-                            var stream23 = Client.GetStream();
-                            stream23.Write(SendByts, 0, SendByts.Length);
+                            SendByts = System.Text.Encoding.ASCII.GetBytes("{6}");
+                            stream.Write(SendByts, 0, SendByts.Length);
 
                             SendByts = new byte[1024];
                             responseData = string.Empty;
-                            dataLen = stream23.Read(SendByts, 0, SendByts.Length);
+                            dataLen = stream.Read(SendByts, 0, SendByts.Length);
                         }
                         return TusSaleResult();
                 }
@@ -996,9 +988,9 @@ namespace GalroTec
             state = State.start;
             amount = price;
 
-            string X88 = SendTcpMessage88();
-            byte[] SendByts = Encoding.ASCII.GetBytes(X88);
-            SaveLog("TcpSend88" + X88);
+            string message88 = SendTcpMessage88();
+            byte[] SendByts = Encoding.ASCII.GetBytes(message88);
+            SaveLog("TcpSend88" + message88);
 
             // A TcpClient cannot reconnect once closed, so each sale connects a new one and keeps it
             // for verifyTransaction2Step or reverseTransaction2Step.
@@ -1015,8 +1007,8 @@ namespace GalroTec
                 stateFlag = 13;
                 state = State.send_89;
 
-                string X89 = tcpSendMessage89(amount);
-                SendByts = Encoding.ASCII.GetBytes(X89);
+                string message89 = tcpSendMessage89(amount);
+                SendByts = Encoding.ASCII.GetBytes(message89);
 
                 stream = client.GetStream();
                 stream.Write(SendByts, 0, SendByts.Length);
@@ -1028,9 +1020,7 @@ namespace GalroTec
 
             if (SendByts[0] == 0x15)
             {
-                SendByts = new byte[10];
-                string Str6 = "{6}";
-                SendByts = System.Text.Encoding.ASCII.GetBytes(Str6);
+                SendByts = System.Text.Encoding.ASCII.GetBytes("{6}");
                 stream = client.GetStream();
                 stream.Write(SendByts, 0, SendByts.Length);
 
@@ -1090,9 +1080,7 @@ namespace GalroTec
         {
             SaveLog("verify Transaction");
 
-            byte[] SendByts = new byte[10];
-            string Str6 = "{6}";
-            SendByts = System.Text.Encoding.ASCII.GetBytes(Str6);
+            byte[] SendByts = System.Text.Encoding.ASCII.GetBytes("{6}");
             stream = client.GetStream();
             stream.Write(SendByts, 0, SendByts.Length);
 
