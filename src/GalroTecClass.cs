@@ -619,7 +619,7 @@ namespace GalroTec
                 stateFlag = 1;
                 amount = price;
                 ResJson = new ResponseJson();
-                Client = new TcpClient(posIpAddress.ToString(), posPort);
+                Client = new TcpClient(posIpAddress, posPort);
                 state = State.start;
                 amount = price;
 
@@ -708,7 +708,7 @@ namespace GalroTec
 
                     Client.ReceiveTimeout = 15000;
                     var stream = Client.GetStream();
-                    byte[] re_sendMessage = new byte[1024];
+                    byte[] received = new byte[1024];
 
                     string responseData = string.Empty;
                     int dataLen = 0;
@@ -718,11 +718,11 @@ namespace GalroTec
                     {
 
                         stream.Write(SendByts, 0, SendByts.Length);
-                        dataLen = stream.Read(re_sendMessage, 0, re_sendMessage.Length);
-                        if (re_sendMessage[0] != 0x15 && re_sendMessage[0] != 0)
+                        dataLen = stream.Read(received, 0, received.Length);
+                        if (received[0] != 0x15 && received[0] != 0)
                             break;
                     }
-                    if (re_sendMessage[0] == 0x15)
+                    if (received[0] == 0x15)
                     {
                         ResJson.Result = "NOK";
                         ResJson.ErrorDescription = "خطا در ساختار اطلاعات!";
@@ -731,29 +731,29 @@ namespace GalroTec
 
                     // Takes the bytes between STX and ETX+LRC, so the read must hold one whole
                     // frame; a read shorter than 3 bytes makes the count negative and throws.
-                    responseData = System.Text.Encoding.ASCII.GetString(re_sendMessage, 1, dataLen - 3);
+                    responseData = System.Text.Encoding.ASCII.GetString(received, 1, dataLen - 3);
 
-                    var newResult = JsonConvert.DeserializeObject<GARBERO_Response>(responseData);
+                    var answer111 = JsonConvert.DeserializeObject<GARBERO_Response>(responseData);
 
                      // The terminal's 111 answer sets how long, in seconds, to wait for the rest
                      // of the sale, for example TimeOut 90 gives 90000 ms.
-                     Client.ReceiveTimeout = newResult.TimeOut * 1000;
+                     Client.ReceiveTimeout = answer111.TimeOut * 1000;
                     stream = Client.GetStream();
 
                     request = CreateRequestMessage(amount, purchaseId, orderId);   //create mesaage 201
                     SendByts = CreateByteRequestMessage(request);
-                    re_sendMessage = new byte[1024];
+                    received = new byte[1024];
                     responseData = string.Empty;
                     dataLen = 0;
                     for (var index = 0; index < 3; index++)
                     {
 
                         stream.Write(SendByts, 0, SendByts.Length);
-                        dataLen = stream.Read(re_sendMessage, 0, re_sendMessage.Length);
-                        if (re_sendMessage[0] != 0x15 && re_sendMessage[0] != 0)
+                        dataLen = stream.Read(received, 0, received.Length);
+                        if (received[0] != 0x15 && received[0] != 0)
                             break;
                     }
-                    if (re_sendMessage[0] == 0x15)
+                    if (received[0] == 0x15)
                     {
                         ResJson.Result = "NOK";
                         ResJson.ErrorDescription = "خطا در ساختار اطلاعات!";
@@ -770,8 +770,8 @@ namespace GalroTec
                     }
 
                     dataLen = 0;
-                    dataLen = stream.Read(re_sendMessage, 0, re_sendMessage.Length);
-                    if (re_sendMessage[0] == 0x15)
+                    dataLen = stream.Read(received, 0, received.Length);
+                    if (received[0] == 0x15)
                     {
                         ResJson.Result = "NOK";
                         ResJson.ErrorDescription = "خطا در ساختار اطلاعات!";
@@ -789,13 +789,13 @@ namespace GalroTec
                     
                     
 
-                    if (re_sendMessage[0] == 0x06)
+                    if (received[0] == 0x06)
                     {
                         // Both conditions test the first byte with different values, so this
                         // branch is never taken as written.
-                        if (CheckIfCancelled(re_sendMessage))
+                        if (CheckIfCancelled(received))
                         {
-                             responseData = System.Text.Encoding.UTF8.GetString(re_sendMessage, 1, dataLen - 3);
+                             responseData = System.Text.Encoding.UTF8.GetString(received, 1, dataLen - 3);
 
                             ResJson = GetResponseObject(responseData);
 
@@ -818,11 +818,11 @@ namespace GalroTec
 
                         // Echoes the one-byte ACK back to the terminal before reading its next
                         // frame.
-                        stream.Write(re_sendMessage, 0, 1);
+                        stream.Write(received, 0, 1);
                         dataLen = 0;
-                        dataLen = stream.Read(re_sendMessage, 0, re_sendMessage.Length);
+                        dataLen = stream.Read(received, 0, received.Length);
 
-                        if (re_sendMessage[0] == 0x15)
+                        if (received[0] == 0x15)
                         {
                             ResJson.Result = "NOK";
                             ResJson.ErrorDescription = "خطا در ساختار اطلاعات!";
@@ -835,11 +835,11 @@ namespace GalroTec
                             ResJson.ErrorDescription = "اطلاعاتی از پوز دریافت نشد!";
                             return ResJson;
                         }
-                        if (re_sendMessage[0] == 0x06)
+                        if (received[0] == 0x06)
                         {
-                            if (CheckIfCancelled(re_sendMessage))
+                            if (CheckIfCancelled(received))
                             {
-                                 responseData = System.Text.Encoding.UTF8.GetString(re_sendMessage, 1, dataLen - 3);
+                                 responseData = System.Text.Encoding.UTF8.GetString(received, 1, dataLen - 3);
 
                                 ResJson = GetResponseObject(responseData);
 
@@ -860,15 +860,15 @@ namespace GalroTec
 
                             }
 
-                            stream.Write(re_sendMessage, 0, 1);
+                            stream.Write(received, 0, 1);
                             dataLen = 0;
-                            dataLen = stream.Read(re_sendMessage, 0, re_sendMessage.Length);
+                            dataLen = stream.Read(received, 0, received.Length);
                         }
 
                     }
 
                     
-                     responseData = System.Text.Encoding.UTF8.GetString(re_sendMessage, 1, dataLen - 3);
+                     responseData = System.Text.Encoding.UTF8.GetString(received, 1, dataLen - 3);
 
 
                     ResJson = GetResponseObject(responseData);
@@ -878,8 +878,8 @@ namespace GalroTec
                     // read.
                     if (ResJson.RRN != "" && ResJson.ResponseCode == "00")
                     {
-                        byte[] m1 = { 0x06 };
-                        stream.Write(m1, 0, 1);
+                        byte[] ack = { 0x06 };
+                        stream.Write(ack, 0, 1);
                     }
                     if (ResJson.RRN != "" && ResJson.ResponseCode != "00")
                     {
@@ -890,7 +890,7 @@ namespace GalroTec
 
                    
 
-                    if (re_sendMessage[0] == 0x15)
+                    if (received[0] == 0x15)
                     {
                         ResJson.Result = "NOK";
                         ResJson.ErrorDescription = "خطا در ساختار اطلاعات!";
@@ -903,8 +903,8 @@ namespace GalroTec
                         return ResJson;
                     }
                     dataLen = 0;
-                    dataLen = stream.Read(re_sendMessage, 0, re_sendMessage.Length);
-                    if (re_sendMessage[0] == 0x06)
+                    dataLen = stream.Read(received, 0, received.Length);
+                    if (received[0] == 0x06)
                     {
                         ClosePort();
 
@@ -1166,7 +1166,7 @@ namespace GalroTec
             stateFlag = 1;
             amount = price;
             ResJson = new ResponseJson();
-            TcpClient Client = new TcpClient(posIpAddress.ToString(), posPort);
+            TcpClient Client = new TcpClient(posIpAddress, posPort);
             state = State.EcrTcpStart;
             amount = price;
             byte[] Result = sendAmount(amount, OrderNo);
@@ -1178,14 +1178,14 @@ namespace GalroTec
 
                 stream.Write(Result, 0, Result.Length);
 
-                byte[] re_sendMessage = new byte[1024];
+                byte[] received = new byte[1024];
                 string responseData = string.Empty;
                 // The ECR reply must arrive whole in one read within 60 seconds.
                 stream.ReadTimeout = 60000; //1 min wait read
-                int dataLen = stream.Read(re_sendMessage, 0, re_sendMessage.Length);
+                int dataLen = stream.Read(received, 0, received.Length);
 
-                responseData = System.Text.Encoding.ASCII.GetString(re_sendMessage, 0, dataLen);
-                string rec = ByteArrayToString(re_sendMessage);
+                responseData = System.Text.Encoding.ASCII.GetString(received, 0, dataLen);
+                string rec = ByteArrayToString(received);
                 // A reply without its markers throws, which lands in the catch below.
                 ResJson = EcrReplyToJson(rec);
             }
