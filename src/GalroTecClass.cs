@@ -1119,8 +1119,8 @@ namespace GalroTec
 
                 try
                 {
-                    byte[] Result1 = sendAmount(amount, OrderNo);
-                    this.serialPort.Write(Result1, 0, Result1.Length);
+                    byte[] request = sendAmount(amount, OrderNo);
+                    this.serialPort.Write(request, 0, request.Length);
                     // Waits up to 62 seconds for DataRecived to store the terminal's reply in
                     // ResJson and signal this event.
                     waitHandle.WaitOne(62000);
@@ -1169,14 +1169,14 @@ namespace GalroTec
             TcpClient Client = new TcpClient(posIpAddress, posPort);
             state = State.EcrTcpStart;
             amount = price;
-            byte[] Result = sendAmount(amount, OrderNo);
+            byte[] request = sendAmount(amount, OrderNo);
 
             try
             {
 
                 var stream = Client.GetStream();
 
-                stream.Write(Result, 0, Result.Length);
+                stream.Write(request, 0, request.Length);
 
                 byte[] received = new byte[1024];
                 string responseData = string.Empty;
@@ -1339,64 +1339,64 @@ namespace GalroTec
                             // The value is turned back into hex digits per byte, with no zero
                             // padding ("X" rather than "X2"), so both raw bytes such as 0x10 and
                             // ASCII digits such as "00" (giving "3030") can be matched below.
-                            var x = StringToHexString(tlv.value);
-                            if (x == "10")
+                            var status = StringToHexString(tlv.value);
+                            if (status == "10")
                             {
                                 ResJson.ResponseCode = "00";
                             }
-                            else if (x == "43F")
+                            else if (status == "43F")
                             {
                                 ResJson.ResponseCode = "51";
                             }
-                            else if (x == "465")
+                            else if (status == "465")
                             {
                                 ResJson.ResponseCode = "55";
                             }
-                            else if (x == "03")
+                            else if (status == "03")
                             {
                                 ResJson.ResponseCode = "92";
                             }
-                            else if (x == "04")
+                            else if (status == "04")
                             {
                                 ResJson.ResponseCode = "54";
                             }
-                            else if (x == "3030")
+                            else if (status == "3030")
                             {
                                 ResJson.ResponseCode = "00";
                             }
-                            else if (x == "3534")
+                            else if (status == "3534")
                             {
                                 ResJson.ResponseCode = "54";
                             }
-                            else if (x == "3531")
+                            else if (status == "3531")
                             {
                                 ResJson.ResponseCode = "51";
                             }
-                            else if (x == "3535")
+                            else if (status == "3535")
                             {
                                 ResJson.ResponseCode = "55";
                             }
-                            else if (x == "3834")
+                            else if (status == "3834")
                             {
                                 ResJson.ResponseCode = "84";
                             }
-                            else if (x == "3931")
+                            else if (status == "3931")
                             {
                                 ResJson.ResponseCode = "91";
                             }
-                            else if (x == "3633")
+                            else if (status == "3633")
                             {
                                 ResJson.ResponseCode = "63";
                             }
-                            else if (x == "3132")
+                            else if (status == "3132")
                             {
                                 ResJson.ResponseCode = "12";
                             }
-                            else if (x == "3035")
+                            else if (status == "3035")
                             {
                                 ResJson.ResponseCode = "05";
                             }
-                            else if (x == "3036")
+                            else if (status == "3036")
                             {
                                 ResJson.ResponseCode = "06";
                             }
@@ -1404,7 +1404,7 @@ namespace GalroTec
                             {
                                 // An unmapped status is passed on as its hex text, which
                                 // PosErrorDescription then reports as an unknown error.
-                                ResJson.ResponseCode = x;
+                                ResJson.ResponseCode = status;
                             }
                             break;
                         case "08CF":
@@ -1501,13 +1501,7 @@ namespace GalroTec
                 "0FCF",
                 "12CF"
             };
-            bool x = false;
-            if (tags.Contains(tmp))
-            {
-
-                x = true;
-            }
-            return x;
+            return tags.Contains(tmp);
         }
 
         private ResponseJson ConvertToJson(string message)
@@ -1846,8 +1840,7 @@ namespace GalroTec
 
         private ResponseJson tcpConvertToJson(string message)
         {
-            PaymentResponse msg = new PaymentResponse();
-            msg = JsonConvert.DeserializeObject<PaymentResponse>(message);
+            PaymentResponse msg = JsonConvert.DeserializeObject<PaymentResponse>(message);
 
             ResJson.CardNo = msg.CardNo;
             ResJson.Date = msg.Date;
@@ -1931,31 +1924,31 @@ namespace GalroTec
 
         private string TlvToString(TlvField[] tLVs)
         {
-            string gg = "";
+            string hex = "";
             try
             {
-                gg += (StringToHexString("@@@"));
+                hex += (StringToHexString("@@@"));
                 for (int i = 0; i < tLVs.Length; i++)
                 {
                     if (tLVs[i].len > 0)
                     {
-                        gg += (tLVs[i].tag);
+                        hex += (tLVs[i].tag);
                         // The length is the string length in characters, written as two hex
                         // digits; for example an amount of "15000" gives "05". Values longer than
                         // 255 characters would need three digits and would break the layout the
                         // terminal reads.
-                        gg += (tLVs[i].len.ToString("X").PadLeft(2, '0'));
-                        gg += (StringToHexString(tLVs[i].value));
+                        hex += (tLVs[i].len.ToString("X").PadLeft(2, '0'));
+                        hex += (StringToHexString(tLVs[i].value));
                     }
                 }
-                gg += (StringToHexString("@@@"));
+                hex += (StringToHexString("@@@"));
             }
             catch (Exception e)
             {
                 SaveLog("TlvToString = " + e.Message);
             }
 
-            return gg;
+            return hex;
         }
         // convert byte[] to hex string
         private string ByteArrayToString(byte[] ba)
