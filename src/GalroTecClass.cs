@@ -1251,7 +1251,7 @@ namespace GalroTec
             // Uppercased because the tag table in CheckTag and the switch in TlvToJson hold
             // uppercase hex such as "0DCF".
             string receiveString = data.Substring(0, data.IndexOf("404040")).ToUpper();
-            TlvField[] decodeResponse = StrCovertToTLV(receiveString);
+            TlvField[] decodeResponse = StrConvertToTLV(receiveString);
             return TlvToJson(decodeResponse);
         }
 
@@ -1422,7 +1422,7 @@ namespace GalroTec
             return ResJson;
         }
 
-        private TlvField[] StrCovertToTLV(string ans)
+        private TlvField[] StrConvertToTLV(string ans)
         {
             int len = 0;
             // Holds at most 20 records; a 21st throws IndexOutOfRange, which is caught and logged,
@@ -1513,7 +1513,7 @@ namespace GalroTec
                 message = message.Replace("+34+34+34+", "+34+44+34+");
             }
 
-            int headerLen = 0;
+            int byteValue = 0;
             string response = "";
             bool flg = false;
             while (message.Length > 0)
@@ -1521,27 +1521,27 @@ namespace GalroTec
                 // The message is a run of decimal byte values ending in '+'; bytes are collected
                 // only from the first 123 ("{") up to and including 125 ("}"). Values of 10 or
                 // less are kept as their digits, not as characters.
-                headerLen = Convert.ToInt16(message.Substring(0, message.IndexOf('+')));
-                if (headerLen == 123)
+                byteValue = Convert.ToInt16(message.Substring(0, message.IndexOf('+')));
+                if (byteValue == 123)
                 {
                     flg = true;
                 }
-                if (headerLen > 0 & flg)
+                if (byteValue > 0 & flg)
                 {
-                    if (headerLen > 10)
+                    if (byteValue > 10)
                     {
                         // Values above 10 become the character with that code, for example 58
                         // becomes ':'.
-                        response += (char)headerLen;
+                        response += (char)byteValue;
                     }
                     else
                     {
-                        response += headerLen.ToString();
+                        response += byteValue.ToString();
                     }
 
                 }
                 message = message.Substring(message.IndexOf('+') + 1);
-                if (headerLen == 125)
+                if (byteValue == 125)
                 {
                     break;
                 }
@@ -1566,7 +1566,7 @@ namespace GalroTec
 
         private string ConvertToText(string message)
         {
-            int headerLen = 0;
+            int byteValue = 0;
             string response = "";
             while (message.Length > 0)
             {
@@ -1574,16 +1574,16 @@ namespace GalroTec
                 {
                     // A message with no trailing '+' makes IndexOf return -1; the exception is
                     // caught but the message stays the same, so the loop repeats without end.
-                    headerLen = Convert.ToInt16(message.Substring(0, message.IndexOf('+')));
-                    if (headerLen > 0)
+                    byteValue = Convert.ToInt16(message.Substring(0, message.IndexOf('+')));
+                    if (byteValue > 0)
                     {
-                        if (headerLen > 10)
+                        if (byteValue > 10)
                         {
-                            response += (char)headerLen;
+                            response += (char)byteValue;
                         }
                         else
                         {
-                            response += headerLen.ToString();
+                            response += byteValue.ToString();
                         }
                     }
                     message = message.Substring(message.IndexOf('+') + 1);
